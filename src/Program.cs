@@ -161,7 +161,7 @@ namespace WaveformDataGenerator.Console
                         var img = renderer.RenderImage(channel.Peaks.ToArray(), opts.ImageWidth);
                         // One PNG per channel, numbered from 0 in channel order; existing files
                         // with the same name are overwritten.
-                        var fileName = $@"{outputLocation}\channel-{counter}.png";
+                        var fileName = Path.Combine(outputLocation, $"channel-{counter}.png");
                         img.Save(fileName, ImageFormat.Png);
 
                         System.Console.WriteLine($"Rendered image for channel {counter}.");
@@ -171,7 +171,7 @@ namespace WaveformDataGenerator.Console
                 }
 
                 //Save data to data file.
-                using (var outputStream = new StreamWriter(outputLocation + "\\" + dataFileName))
+                using (var outputStream = new StreamWriter(Path.Combine(outputLocation, dataFileName)))
                 {
                     // WriteLine appends a line terminator after the Base64 text.
                     outputStream.WriteLine(Serialize(generatedWaveformData));
