@@ -82,7 +82,7 @@ namespace WaveformDataGenerator.Logic
                 {
                     var first = x * peaks.Length / imageWidth;
                     var last = Math.Max(first + 1, (x + 1) * peaks.Length / imageWidth);
-                    var peak = peaks.Skip(first).Take(last - first).Max();
+                    var peak = new ArraySegment<float>(peaks, first, last - first).Max();
 
                     graphics.DrawLine(Pens.Black, x, middle - peak * middle, x, middle + peak * middle);
                 }
