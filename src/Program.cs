@@ -158,11 +158,13 @@ namespace WaveformDataGenerator.Console
                     foreach (var channel in generatedWaveformData.Channels.ToArray())
                     {
                         //Render image using the optional width specified.
-                        var img = renderer.RenderImage(channel.Peaks.ToArray(), opts.ImageWidth);
-                        // One PNG per channel, numbered from 0 in channel order; existing files
-                        // with the same name are overwritten.
-                        var fileName = Path.Combine(outputLocation, $"channel-{counter}.png");
-                        img.Save(fileName, ImageFormat.Png);
+                        using (var img = renderer.RenderImage(channel.Peaks.ToArray(), opts.ImageWidth))
+                        {
+                            // One PNG per channel, numbered from 0 in channel order; existing files
+                            // with the same name are overwritten.
+                            var fileName = Path.Combine(outputLocation, $"channel-{counter}.png");
+                            img.Save(fileName, ImageFormat.Png);
+                        }
 
                         System.Console.WriteLine($"Rendered image for channel {counter}.");
 
