@@ -11,15 +11,15 @@ namespace WaveformDataGenerator.Console
     {
         [Option('i', "inputFile", Required = false,
             HelpText = "The input audio file that has to be processed. Currently, all known audio types are supported.")]
-        public new string InputFileLocation { get; set; }
+        public string InputFileLocation { get; set; }
 
 		[Option('r', "renderImages", Required = false,
             HelpText = "Render an image of the waveform per channel.")]
-        public new bool RenderImages { get; set; }
+        public bool RenderImages { get; set; }
 
 		[Option('o', "outputDirectory", Required = false,
             HelpText = "Output directory to save generated files to, defaults to the location of the executable.")]
-        public new string OutputDirectory { get; set; }
+        public string OutputDirectory { get; set; }
 
         /// <summary>
         /// Program appends ".dat" only when the name does not already end with it, so "out" and
@@ -27,7 +27,7 @@ namespace WaveformDataGenerator.Console
         /// </summary>
         [Option('d', "dataOutputFileName", Required = false,
             HelpText = "Filename of the resulting binary data file. Defaults to data.dat, name can be passed with or without .dat file extension.")]
-        public new string DataOutputFileName { get; set; }
+        public string DataOutputFileName { get; set; }
 
 		/// <summary>
 		/// Null means no width was passed, and RenderImage then decides the width from the peak
@@ -36,7 +36,7 @@ namespace WaveformDataGenerator.Console
 		[Option('w', "imageWidth", Required = false,
             HelpText =
                "The width a rendered image should have in pixels. Only applicable when renderImages flag is passed. If not passed, the image is rendered as one pixel per peak, where it will depend on the peaksPerSecond flag.")]
-        public new int? ImageWidth { get; set; }
+        public int? ImageWidth { get; set; }
 
 		/// <summary>
 		/// The initializer gives 5 when the flag is absent; the help text's stated default does not
@@ -45,6 +45,6 @@ namespace WaveformDataGenerator.Console
 		[Option('s', "peaksPerSecond", Required = false,
             HelpText =
                 "The amount of peaks to calculate per second of the passed input audio file. This will determine the accuracy of the generated binary data file. Defaults to 20.")]
-        public new int PeaksPerSecond { get; set; } = 5;
+        public int PeaksPerSecond { get; set; } = 5;
     }
 }
