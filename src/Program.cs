@@ -155,7 +155,7 @@ namespace WaveformDataGenerator.Console
                 {
                     //Keep track of the counter to save the file per channel.
                     var counter = 0;
-                    foreach (var channel in generatedWaveformData.Channels.ToArray())
+                    foreach (var channel in generatedWaveformData.Channels)
                     {
                         //Render image using the optional width specified.
                         using (var img = renderer.RenderImage(channel.Peaks.ToArray(), opts.ImageWidth))
