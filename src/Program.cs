@@ -85,10 +85,10 @@ namespace WaveformDataGenerator.Console
             WaveformData result = null;
 
             //First add string data to memory stream for deserialization.
-            var deserializationOutput = new MemoryStream(Convert.FromBase64String(data));
-            Stream zippedData = new MemoryStream();
+            var zippedStream = new MemoryStream(Convert.FromBase64String(data));
+            Stream serializedData = new MemoryStream();
 
-            ZipArchive archive = new ZipArchive(deserializationOutput);
+            ZipArchive archive = new ZipArchive(zippedStream);
 
             if (archive != null && archive.Entries != null)
             { 
@@ -105,16 +105,16 @@ namespace WaveformDataGenerator.Console
 
                     // The entry stream is copied into a seekable memory stream and rewound before
                     // deserializing.
-                    dataStream.CopyTo(zippedData);
-                    zippedData.Seek(0, SeekOrigin.Begin);
+                    dataStream.CopyTo(serializedData);
+                    serializedData.Seek(0, SeekOrigin.Begin);
 
                     // The "as" cast yields null instead of throwing when the payload is another
                     // type.
-                    result = deserializationFormatter.Deserialize(zippedData) as WaveformData;
+                    result = deserializationFormatter.Deserialize(serializedData) as WaveformData;
                 }
             }
 
-            zippedData.Dispose();
+            serializedData.Dispose();
             archive.Dispose();
 
             //Return WaveformData object or null based on success or failure.
